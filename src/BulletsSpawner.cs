@@ -33,9 +33,9 @@ public class BulletsSpawner : NetworkBehaviour
 
     private void SpawnBullet()
     {
-        // The bullet is instantiated but not network spawned here, so only the server's scene gets
-        // it.
+        // The bullet is network spawned after its velocity is set, so every scene gets it.
         GameObject bullet = Instantiate(BullerPrefab, transform.position, transform.rotation);
         bullet.GetComponent<Rigidbody>().velocity = transform.forward * speed;
+        bullet.GetComponent<NetworkObject>().Spawn();
     }
 }

@@ -20,7 +20,8 @@ public class PlayerScript: NetworkBehaviour
 
     private void OnEnable()
     {
-        // The main camera is looked up again on every scene load, since the old one may be gone.
+        // The main camera is looked up when the player starts and again on every scene load, since
+        // the old one may be gone.
         // Move reads it for camera-relative input.
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += sceneloaded;
     }
@@ -40,6 +41,7 @@ public class PlayerScript: NetworkBehaviour
         }
         
         player = GetComponent<CharacterController>();
+        cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>();
     }
 
     // Update is called once per frame
