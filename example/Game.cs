@@ -91,7 +91,7 @@ public static class Game
 
     public static GameObject Find(string name) => GameObject.all.FirstOrDefault(g => g.name == name);
 
-    public static IEnumerable<TextMeshProUGUI> Lines => GameObject.all.Where(g => g.transform.parent?.gameObject == Find("Messages")).Select(g => g.GetComponent<TextMeshProUGUI>());
+    public static IEnumerable<TextMeshProUGUI> Lines => GameObject.all.Where(g => g.transform.parent?.gameObject.name == "Messages").Select(g => g.GetComponent<TextMeshProUGUI>());
 
     public static void Frame(params object[] pressed)
     {
@@ -132,8 +132,9 @@ public static class Game
             case "accept": Act(words[1], "accepted", ""); break;
             case "show": Show(); break;
         }
-        foreach (var l in Lines.Skip(shown)) Console.WriteLine(l.text);
-        shown = Lines.Count();
+        var lines = Lines.ToList();
+        foreach (var l in lines.Skip(shown)) Console.WriteLine(l.text);
+        shown = lines.Count;
     }
 
     static void Click(string button, Action handler)
