@@ -63,11 +63,7 @@ public class NetworkObject : Component
         DontDestroyOnLoad(gameObject);
     }
 
-    public void Despawn(bool destroy = true)
-    {
-        IsSpawned = false;
-        if (destroy) Destroy(gameObject);
-    }
+    public void Despawn() => Destroy(gameObject);
 }
 
 public class NetworkBehaviour : MonoBehaviour

@@ -97,11 +97,7 @@ namespace Steamworks.Data
 
         public bool SetFriendsOnly() => State.FriendsOnly = true;
 
-        public bool SetJoinable(bool joinable)
-        {
-            State.Joinable = joinable;
-            return true;
-        }
+        public bool SetJoinable(bool joinable) => State.Joinable = joinable;
 
         public bool SendChatString(string message) => Say(SteamClient.Me, message);
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: objects, components and their messages, frames, input, maths and movement.
+// Stand-in for the Unity engine: objects, components, messages, frames, input, maths and movement.
 using System.Reflection;
 
 namespace UnityEngine;
@@ -171,7 +171,7 @@ public static class Time
     public static float deltaTime;
 }
 
-public enum KeyCode { Return = 13 }
+public enum KeyCode { Return }
 
 public static class Input
 {

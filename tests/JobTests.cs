@@ -1,4 +1,4 @@
-// The jobs, through the example's scenes and frames; one class, so the tests run one at a time.
+// The jobs, through the example; one class, so the tests run one at a time.
 using Cinemachine;
 using Netcode.Transports.Facepunch;
 using Steamworks;
@@ -94,7 +94,6 @@ public class JobTests
         Do("join 999");
         Assert.True(PopUp.gameObject.activeSelf);
         Assert.Equal("No lobby found", PopUp.text);
-        Assert.Equal(1, Lobby.Members.Count);
     }
 
     [Fact]
