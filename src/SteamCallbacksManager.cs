@@ -105,10 +105,12 @@ public class SteamCallbacksManager : MonoBehaviour
         if (!lobby.HasValue || lobby.Value.MemberCount < 1)
         {
             NoLobbyFoundPopUp.gameObject.SetActive(true);
+            NoLobbyFoundPopUp.text = "No lobby found";
             Debug.Log("asd");
         }
         else
         {
+            NetworkManager.Singleton.GetComponent<FacepunchTransport>().targetSteamId = lobby.Value.Owner.Id;
             NoLobbyFoundPopUp.gameObject.SetActive(true);
             NoLobbyFoundPopUp.text = "You Joined the lobby ";
         }

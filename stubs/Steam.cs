@@ -67,6 +67,7 @@ namespace Steamworks.Data
         public SteamId Id;
         public LobbyState State => SteamMatchmaking.Lobbies.GetValueOrDefault(Id);
         public int MemberCount => State?.Members.Count ?? 0;
+        public Friend Owner => State.Members[0];
         bool Mine => State?.Members.Contains(SteamClient.Me) == true;
 
         public Lobby? Enter(Friend friend)

@@ -18,6 +18,7 @@ public class JobTests
     static NetworkManager Network => NetworkManager.Singleton;
     static Steamworks.Data.LobbyState Lobby => SteamMatchmaking.Lobbies.Values.Last();
     static GameObject Spawned<T>() => GameObject.all.SingleOrDefault(g => g.GetComponent<T>() != null && g.GetComponent<NetworkObject>().IsSpawned);
+    static ulong Target => Game.Find("NetworkManager").GetComponent<FacepunchTransport>().targetSteamId;
     static TextMeshProUGUI PopUp => Game.Find("No Lobby Found").GetComponent<TextMeshProUGUI>();
 
     [Fact]
@@ -36,6 +37,7 @@ public class JobTests
     {
         Do("friend Guest hosts", "join 1000");
         Assert.Contains(SteamClient.Me, Lobby.Members);
+        Assert.Equal(Lobby.Members[0].Id.Value, Target);
         Assert.Equal("You Joined the lobby ", PopUp.text);
     }
 
@@ -43,7 +45,7 @@ public class JobTests
     public void AcceptJoinsFriendsGame()
     {
         Do("friend Guest hosts", "accept Guest");
-        Assert.Equal(Lobby.Members[0].Id.Value, Game.Find("NetworkManager").GetComponent<FacepunchTransport>().targetSteamId);
+        Assert.Equal(Lobby.Members[0].Id.Value, Target);
         Assert.Contains(SteamClient.Me, Lobby.Members);
     }
 
