@@ -26,6 +26,11 @@ public class PlayerScript: NetworkBehaviour
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += sceneloaded;
     }
 
+    private void OnDisable()
+    {
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded -= sceneloaded;
+    }
+
     private void sceneloaded(UnityEngine.SceneManagement.Scene arg0, UnityEngine.SceneManagement.LoadSceneMode arg1)
     {
         cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>();
