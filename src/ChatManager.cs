@@ -66,7 +66,7 @@ public class ChatManager : MonoBehaviour
         Scrollbar.value = 0;
     }
     
-    private void SendPlayerMessag (string msg , Friend friend)
+    private void SendPlayerMessage (string msg , Friend friend)
     {
         GameObject go = Instantiate(_messagePrefab, _messagesContainer.transform);
         go.GetComponent<TextMeshProUGUI>().text = friend.Name + ": " + msg;
@@ -80,7 +80,7 @@ public class ChatManager : MonoBehaviour
     }
     private void OnGameMessageReceived(Lobby lobby, Friend friend , string msg)
     {
-        SendPlayerMessag(msg, friend);
+        SendPlayerMessage(msg, friend);
     }
     private void OnLobbyInvite(Friend friend, Lobby lobby)
     {

@@ -31,7 +31,7 @@ public class PlayerScript: NetworkBehaviour
         UnityEngine.SceneManagement.SceneManager.sceneLoaded -= sceneloaded;
     }
 
-    private void sceneloaded(UnityEngine.SceneManagement.Scene arg0, UnityEngine.SceneManagement.LoadSceneMode arg1)
+    private void sceneloaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
     {
         cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>();
     }
