@@ -98,7 +98,7 @@ public class SteamCallbacksManager : MonoBehaviour
     {
         // Non-numeric id text does nothing.
         if (!ulong.TryParse(LobbyIdInputField.text, out var id)) return;
-        Lobby? lobby = await SteamMatchmaking.JoinLobbyAsync((SteamId)id);
+        Lobby? lobby = await SteamMatchmaking.JoinLobbyAsync(id);
         Debug.Log(lobby);
 
         // A missing result or an empty lobby counts as not found.
